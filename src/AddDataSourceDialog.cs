@@ -166,10 +166,10 @@ namespace SyteTro.VantageBridge
             PopulateSystemOdbcDsns();
             cmbOdbcDsn.SelectedIndexChanged += (s, e) => {
                 if (cmbOdbcDsn.SelectedItem != null) {
-                    // Keeps the text before the first space, which matches the "name (driver)"
-                    // format the list entries are built with. "P21_SQLServer_DSN (64-bit System
-                    // DSN)" yields "P21_SQLServer_DSN".
-                    string dsn = cmbOdbcDsn.SelectedItem.ToString().Split(' ')[0];
+                    // Keeps the text before the first " (", which matches the "name (driver)"
+                    // format the list entries are built with, so a DSN name may hold spaces.
+                    // "P21_SQLServer_DSN (64-bit System DSN)" yields "P21_SQLServer_DSN".
+                    string dsn = cmbOdbcDsn.SelectedItem.ToString().Split(new[] { " (" }, StringSplitOptions.None)[0];
                     // Replaces the whole connection string, including anything typed into the
                     // custom box.
                     txtOdbcConnString.Text = "DSN=" + dsn + ";UID=vantage_ro;PWD=••••••••;";
