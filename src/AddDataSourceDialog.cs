@@ -357,10 +357,11 @@ namespace SyteTro.VantageBridge
             txtControlTotal.Text = item.ControlTotal;
             
             // Contains is case-sensitive and the checks run in this order. A stored "PostgreSQL /
-            // MySQL / Oracle" type matches "SQL" and reloads as index 0, and any type matching
-            // none of the words falls back to the flat-file entry. SourceType must not be null.
+            // MySQL / Oracle" type matches "SQL" and reloads as index 4 with its query in the SQL
+            // panel, and any type matching none of the words falls back to the flat-file entry.
+            // SourceType must not be null.
             if (item.SourceType.Contains("ODBC")) { cmbSourceType.SelectedIndex = 1; txtOdbcQuery.Text = item.FileOrQuery; }
-            else if (item.SourceType.Contains("SQL")) { cmbSourceType.SelectedIndex = 0; txtSqlQuery.Text = item.FileOrQuery; }
+            else if (item.SourceType.Contains("SQL")) { cmbSourceType.SelectedIndex = item.SourceType.Contains("PostgreSQL") ? 4 : 0; txtSqlQuery.Text = item.FileOrQuery; }
             else if (item.SourceType.Contains("Excel")) { cmbSourceType.SelectedIndex = 2; txtFilePath.Text = item.FileOrQuery; }
             else if (item.SourceType.Contains("API")) { cmbSourceType.SelectedIndex = 5; txtApiUrl.Text = item.FileOrQuery; }
             else { cmbSourceType.SelectedIndex = 3; txtFilePath.Text = item.FileOrQuery; }
