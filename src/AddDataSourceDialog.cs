@@ -30,8 +30,8 @@ namespace SyteTro.VantageBridge
         public StreamItem ResultStream { get; private set; }
 
         /// <summary>
-        /// Passing an existingItem switches the title to edit mode and preloads its name,
-        /// watermark, control total, source type and stored file or query.
+        /// Passing an existingItem switches the title to edit mode and preloads its name, cube,
+        /// watermark, sync mode, control total, source type, connection and stored file or query.
         /// </summary>
         public AddDataSourceDialog(string defaultFolder, StreamItem existingItem = null)
         {
@@ -355,16 +355,31 @@ namespace SyteTro.VantageBridge
             txtStreamName.Text = item.StreamName;
             txtWatermarkCol.Text = item.WatermarkCol;
             txtControlTotal.Text = item.ControlTotal;
+            // The cube is found by the same key ConfirmAndClose writes to StreamId, and a sync mode
+            // that is not in the list keeps the default.
+            for (int i = 0; i < cmbCubeTarget.Items.Count; i++) if (cmbCubeTarget.Items[i].ToString().Split(' ')[0] == item.StreamId) cmbCubeTarget.SelectedIndex = i;
+            cmbWatermarkMode.SelectedIndex = Math.Max(0, cmbWatermarkMode.Items.IndexOf(item.SyncMode));
+            // A stored SQL or ODBC summary starts with the "[server.database] " or "[DSN=...] "
+            // label ConfirmAndClose puts before the query, so only the text after it is reloaded.
+            string[] summary = (item.FileOrQuery ?? "").Split(new[] { "] " }, 2, StringSplitOptions.None);
+            string storedQuery = summary[summary.Length - 1];
             
             // Contains is case-sensitive and the checks run in this order. A stored "PostgreSQL /
             // MySQL / Oracle" type matches "SQL" and reloads as index 4 with its query in the SQL
             // panel, and any type matching none of the words falls back to the flat-file entry.
+            // The connection and the full file path come back from ConnectionDetails, which for a
+            // SQL type must hold the "Server=...;Database=..." form ConfirmAndClose writes.
             // SourceType must not be null.
-            if (item.SourceType.Contains("ODBC")) { cmbSourceType.SelectedIndex = 1; txtOdbcQuery.Text = item.FileOrQuery; }
-            else if (item.SourceType.Contains("SQL")) { cmbSourceType.SelectedIndex = item.SourceType.Contains("PostgreSQL") ? 4 : 0; txtSqlQuery.Text = item.FileOrQuery; }
-            else if (item.SourceType.Contains("Excel")) { cmbSourceType.SelectedIndex = 2; txtFilePath.Text = item.FileOrQuery; }
+            if (item.SourceType.Contains("ODBC")) { cmbSourceType.SelectedIndex = 1; txtOdbcConnString.Text = item.ConnectionDetails; txtOdbcQuery.Text = storedQuery; }
+            else if (item.SourceType.Contains("SQL"))
+            {
+                cmbSourceType.SelectedIndex = item.SourceType.Contains("PostgreSQL") ? 4 : 0; txtSqlQuery.Text = storedQuery;
+                string[] conn = item.ConnectionDetails.Split(';');
+                txtSqlServer.Text = conn[0].Substring("Server=".Length); txtSqlDatabase.Text = conn[1].Substring("Database=".Length);
+            }
+            else if (item.SourceType.Contains("Excel")) { cmbSourceType.SelectedIndex = 2; txtFilePath.Text = item.ConnectionDetails; }
             else if (item.SourceType.Contains("API")) { cmbSourceType.SelectedIndex = 5; txtApiUrl.Text = item.FileOrQuery; }
-            else { cmbSourceType.SelectedIndex = 3; txtFilePath.Text = item.FileOrQuery; }
+            else { cmbSourceType.SelectedIndex = 3; txtFilePath.Text = item.ConnectionDetails; }
         }
 
         private void TestSelectedConnector()

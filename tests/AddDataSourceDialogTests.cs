@@ -120,27 +120,27 @@ namespace SyteTro.VantageBridge.Tests
         }
 
         [Theory]
-        [InlineData("ODBC Driver / System DSN", 1)]
-        [InlineData("SQL Server (Direct T-SQL)", 0)]
-        [InlineData("PostgreSQL / MySQL / Oracle", 4)]
-        [InlineData("Excel / Access (.xlsx / OLE DB)", 2)]
-        [InlineData("REST API / Webhook / OData", 5)]
-        [InlineData("CSV / TSV / Pipe Flat File", 3)]
-        public void EditPreloadsTheStoredStreamAndSavesItsType(string sourceType, int index)
+        [InlineData("ODBC Driver / System DSN", 1, "DSN=Sales DW;UID=bi;", "[DSN=Sales DW] SELECT INV_NO FROM AR_INVOICE_LINES")]
+        [InlineData("SQL Server (Direct T-SQL)", 0, "Server=SQLPROD02;Database=Sales_DW", "[SQLPROD02.Sales_DW] SELECT * FROM gl_lines")]
+        [InlineData("PostgreSQL / MySQL / Oracle", 4, "Server=pg01;Database=erp", "[pg01.erp] SELECT * FROM gl_lines")]
+        [InlineData("Excel / Access (.xlsx / OLE DB)", 2, null, "budgets.csv")]
+        [InlineData("REST API / Webhook / OData", 5, "https://localhost/odata/Orders", "https://localhost/odata/Orders")]
+        [InlineData("CSV / TSV / Pipe Flat File", 3, null, "budgets.csv")]
+        public void EditPreloadsTheStoredStreamAndConfirmingKeepsIt(string sourceType, int index, string details, string fileOrQuery)
         {
-            var stored = new StreamItem { StreamName = "Stored Stream", SourceType = sourceType, FileOrQuery = "stored-file-or-query", WatermarkCol = "updated_at", ControlTotal = "42" };
+            details = details ?? WriteCsv(fileOrQuery, 3);
+            var stored = new StreamItem { StreamId = "rebates", StreamName = "Stored Stream", SourceType = sourceType, ConnectionDetails = details, FileOrQuery = fileOrQuery, WatermarkCol = "updated_at", SyncMode = "Nightly Full Snapshot", ControlTotal = "42" };
             var d = new DialogDriver(Folder, stored);
-            TextBox[] storedIn = { d.SqlQuery, d.OdbcQuery, d.FilePath, d.FilePath, d.SqlQuery, d.ApiUrl };
 
             Assert.Equal("Edit Data Source Stream — Stored Stream", d.Dialog.Text);
             Assert.Equal("Stored Stream", d.StreamName.Text);
             Assert.Equal("updated_at", d.WatermarkCol.Text);
             Assert.Equal("42", d.ControlTotal.Text);
             Assert.Equal(index, d.SourceType.SelectedIndex);
-            Assert.Equal("stored-file-or-query", storedIn[index].Text);
 
             Assert.Equal(DialogResult.OK, d.Run(() => d.Click(Confirm)));
-            Assert.Equal(sourceType, d.Dialog.ResultStream.SourceType);
+            StreamItem item = d.Dialog.ResultStream;
+            Assert.Equal(new[] { "rebates", sourceType, details, fileOrQuery, "Nightly Full Snapshot" }, new[] { item.StreamId, item.SourceType, item.ConnectionDetails, item.FileOrQuery, item.SyncMode });
         }
 
         [Theory]
