@@ -391,9 +391,10 @@ namespace SyteTro.VantageBridge
                 if (File.Exists(p))
                 {
                     int rows = 0;
-                    // Counts text lines. Read errors are swallowed, so the count holds however
-                    // many lines were read before the failure.
-                    try { using (StreamReader sr = new StreamReader(p)) { while (sr.ReadLine() != null) rows++; } } catch { }
+                    // Counts text lines. A file that cannot be read, such as one locked by another
+                    // program, is reported in amber instead of a count.
+                    try { using (StreamReader sr = new StreamReader(p)) { while (sr.ReadLine() != null) rows++; } }
+                    catch (Exception ex) { lblTestResult.ForeColor = Color.FromArgb(251, 191, 36); lblTestResult.Text = "✗ Cannot read '" + Path.GetFileName(p) + "': " + ex.Message; return; }
                     lblTestResult.ForeColor = Color.FromArgb(74, 222, 128);
                     // One line is taken off for a header row, and Math.Max keeps an empty file at
                     // 0 rather than -1. For example, 1,001 lines show as "1,000 rows", with N0
