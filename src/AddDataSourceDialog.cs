@@ -94,7 +94,7 @@ namespace SyteTro.VantageBridge
             cmbSourceType = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, BackColor = Color.FromArgb(15, 23, 42), ForeColor = Color.FromArgb(96, 165, 250), Font = new Font("Segoe UI", 9.25F, FontStyle.Bold), Location = new Point(500, 30), Size = new Size(214, 25) };
             cmbSourceType.Items.AddRange(new object[] { "SQL Server (Direct T-SQL)", "ODBC Driver / System DSN", "Excel / Access (.xlsx / OLE DB)", "CSV / TSV / Pipe Flat File", "PostgreSQL / MySQL / Oracle", "REST API / Webhook / OData" });
             cmbSourceType.SelectedIndex = 0;
-            // Attached after SelectedIndex is set at 89 and before the panels are built, so the
+            // Attached after SelectedIndex is set above and before the panels are built, so the
             // initial selection does not call SwitchConnectorTab while the panels are still null.
             // Later index changes from ApplyPreset and LoadExistingStream then switch the panel
             // through this handler.
@@ -296,7 +296,7 @@ namespace SyteTro.VantageBridge
         private void SwitchConnectorTab()
         {
             int idx = cmbSourceType.SelectedIndex;
-            // These indices must follow the Items order at 88. TestSelectedConnector and
+            // These indices must follow the cmbSourceType Items order. TestSelectedConnector and
             // ConfirmAndClose use the same mapping, so reordering the list means updating all
             // three. Index 4 shares the SQL Server panel.
             pnlSql.Visible = (idx == 0 || idx == 4); // SQL Server or PostgreSQL/MySQL
@@ -309,8 +309,8 @@ namespace SyteTro.VantageBridge
         {
             if (preset == "SQL_ERP")
             {
-                // The indices in ApplyPreset follow the Items order at 78: 4 is gl, 0 sales, 5
-                // rebates, 7 crm.
+                // The indices in ApplyPreset follow the cmbCubeTarget Items order: 4 is gl, 0
+                // sales, 5 rebates, 7 crm.
                 cmbCubeTarget.SelectedIndex = 4; // GL
                 txtStreamName.Text = "General Ledger P&L Journal (SQL Server)";
                 cmbSourceType.SelectedIndex = 0;
