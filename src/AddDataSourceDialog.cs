@@ -12,7 +12,7 @@ namespace SyteTro.VantageBridge
     /// </summary>
     public class AddDataSourceDialog : Form
     {
-        private ComboBox cmbCubeTarget, cmbSourceType, cmbWatermarkMode;
+        private ComboBox cmbCubeTarget, cmbSourceType, cmbSyncMode;
         private TextBox txtStreamName, txtWatermarkCol, txtControlTotal;
         private Panel pnlSql, pnlOdbc, pnlFile, pnlApi;
         private TextBox txtSqlServer, txtSqlDatabase, txtSqlUser, txtSqlPass, txtSqlQuery;
@@ -106,10 +106,10 @@ namespace SyteTro.VantageBridge
             pnlTop2.Controls.Add(txtWatermarkCol);
 
             pnlTop2.Controls.Add(MakeLbl("Sync Mode:", 242, 64, 200));
-            cmbWatermarkMode = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, BackColor = Color.FromArgb(15, 23, 42), ForeColor = Color.White, Location = new Point(242, 84), Size = new Size(245, 24) };
-            cmbWatermarkMode.Items.AddRange(new object[] { "Incremental Append + Dedup", "Nightly Full Snapshot", "Rolling 30-Day Window", "Real-Time Delta (15m)" });
-            cmbWatermarkMode.SelectedIndex = 0;
-            pnlTop2.Controls.Add(cmbWatermarkMode);
+            cmbSyncMode = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, BackColor = Color.FromArgb(15, 23, 42), ForeColor = Color.White, Location = new Point(242, 84), Size = new Size(245, 24) };
+            cmbSyncMode.Items.AddRange(new object[] { "Incremental Append + Dedup", "Nightly Full Snapshot", "Rolling 30-Day Window", "Real-Time Delta (15m)" });
+            cmbSyncMode.SelectedIndex = 0;
+            pnlTop2.Controls.Add(cmbSyncMode);
 
             pnlTop2.Controls.Add(MakeLbl("Expected Control Total (Optional):", 500, 64, 214));
             txtControlTotal = new TextBox { Text = "Auto-Calculated on Sync", Font = new Font("Consolas", 9F), BackColor = Color.FromArgb(15, 23, 42), ForeColor = Color.FromArgb(52, 211, 153), BorderStyle = BorderStyle.FixedSingle, Location = new Point(500, 84), Size = new Size(214, 24) };
@@ -358,7 +358,7 @@ namespace SyteTro.VantageBridge
             // The cube is found by the same key ConfirmAndClose writes to StreamId, and a sync mode
             // that is not in the list keeps the default.
             for (int i = 0; i < cmbCubeTarget.Items.Count; i++) if (cmbCubeTarget.Items[i].ToString().Split(' ')[0] == item.StreamId) cmbCubeTarget.SelectedIndex = i;
-            cmbWatermarkMode.SelectedIndex = Math.Max(0, cmbWatermarkMode.Items.IndexOf(item.SyncMode));
+            cmbSyncMode.SelectedIndex = Math.Max(0, cmbSyncMode.Items.IndexOf(item.SyncMode));
             // A stored SQL or ODBC summary starts with the "[server.database] " or "[DSN=...] "
             // label ConfirmAndClose puts before the query, so only the text after it is reloaded.
             string[] summary = (item.FileOrQuery ?? "").Split(new[] { "] " }, 2, StringSplitOptions.None);
@@ -496,7 +496,7 @@ namespace SyteTro.VantageBridge
                 ConnectionDetails = details,
                 FileOrQuery = foq,
                 WatermarkCol = txtWatermarkCol.Text.Trim(),
-                SyncMode = cmbWatermarkMode.SelectedItem.ToString(),
+                SyncMode = cmbSyncMode.SelectedItem.ToString(),
                 DetectedRows = rows,
                 ControlTotal = txtControlTotal.Text.Trim(),
                 Status = "✓ Configured"
