@@ -58,8 +58,8 @@ namespace SyteTro.VantageBridge
             this.Controls.Add(pnlTop);
 
             Panel pnlPreset = new Panel { Location = new Point(18, 68), Size = new Size(728, 42), BackColor = Color.FromArgb(30, 41, 59) };
-            Label lblPreLbl = new Label { Text = "1-CLICK PRESETS:", Font = new Font("Segoe UI", 8F, FontStyle.Bold), ForeColor = Color.FromArgb(148, 163, 184), Location = new Point(10, 13), Size = new Size(105, 16), UseMnemonic = false };
-            pnlPreset.Controls.Add(lblPreLbl);
+            Label lblPresets = new Label { Text = "1-CLICK PRESETS:", Font = new Font("Segoe UI", 8F, FontStyle.Bold), ForeColor = Color.FromArgb(148, 163, 184), Location = new Point(10, 13), Size = new Size(105, 16), UseMnemonic = false };
+            pnlPreset.Controls.Add(lblPresets);
 
             var btnPreSql = MakeSmallBtn("SQL Server ERP", Color.FromArgb(37, 99, 235), new Point(118, 7), new Size(118, 28));
             btnPreSql.Click += (s, e) => ApplyPreset("SQL_ERP");
@@ -78,19 +78,19 @@ namespace SyteTro.VantageBridge
             pnlPreset.Controls.Add(btnPreApi);
             this.Controls.Add(pnlPreset);
 
-            Panel pnlTop2 = new Panel { Location = new Point(18, 118), Size = new Size(728, 118), BackColor = Color.FromArgb(30, 41, 59) };
+            Panel pnlStreamSettings = new Panel { Location = new Point(18, 118), Size = new Size(728, 118), BackColor = Color.FromArgb(30, 41, 59) };
             
-            pnlTop2.Controls.Add(MakeLbl("Target BI Cube / Module:", 14, 10, 200));
+            pnlStreamSettings.Controls.Add(MakeLbl("Target BI Cube / Module:", 14, 10, 200));
             cmbCubeTarget = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, BackColor = Color.FromArgb(15, 23, 42), ForeColor = Color.White, Location = new Point(14, 30), Size = new Size(215, 25) };
             cmbCubeTarget.Items.AddRange(new object[] { "sales — Sales & Invoices", "purchasing — Purchasing & POs", "inventory — Inventory & GMROI", "ap — Accounts Payable", "gl — Financial P&L / General Ledger", "rebates — Vendor SPA & Rebates", "budgets — Sales Budgets & Quotas", "crm — Customer / CRM Master" });
             cmbCubeTarget.SelectedIndex = 0;
-            pnlTop2.Controls.Add(cmbCubeTarget);
+            pnlStreamSettings.Controls.Add(cmbCubeTarget);
 
-            pnlTop2.Controls.Add(MakeLbl("Stream Display Name:", 242, 10, 200));
+            pnlStreamSettings.Controls.Add(MakeLbl("Stream Display Name:", 242, 10, 200));
             txtStreamName = new TextBox { Text = "General Ledger Journal Entries (Live SQL)", BackColor = Color.FromArgb(15, 23, 42), ForeColor = Color.White, BorderStyle = BorderStyle.FixedSingle, Location = new Point(242, 30), Size = new Size(245, 25) };
-            pnlTop2.Controls.Add(txtStreamName);
+            pnlStreamSettings.Controls.Add(txtStreamName);
 
-            pnlTop2.Controls.Add(MakeLbl("Source Connector Format:", 500, 10, 215));
+            pnlStreamSettings.Controls.Add(MakeLbl("Source Connector Format:", 500, 10, 215));
             cmbSourceType = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, BackColor = Color.FromArgb(15, 23, 42), ForeColor = Color.FromArgb(96, 165, 250), Font = new Font("Segoe UI", 9.25F, FontStyle.Bold), Location = new Point(500, 30), Size = new Size(214, 25) };
             cmbSourceType.Items.AddRange(new object[] { "SQL Server (Direct T-SQL)", "ODBC Driver / System DSN", "Excel / Access (.xlsx / OLE DB)", "CSV / TSV / Pipe Flat File", "PostgreSQL / MySQL / Oracle", "REST API / Webhook / OData" });
             cmbSourceType.SelectedIndex = 0;
@@ -99,22 +99,22 @@ namespace SyteTro.VantageBridge
             // Later index changes from ApplyPreset and LoadExistingStream then switch the panel
             // through this handler.
             cmbSourceType.SelectedIndexChanged += (s, e) => SwitchConnectorTab();
-            pnlTop2.Controls.Add(cmbSourceType);
+            pnlStreamSettings.Controls.Add(cmbSourceType);
 
-            pnlTop2.Controls.Add(MakeLbl("Incremental Watermark Column:", 14, 64, 215));
+            pnlStreamSettings.Controls.Add(MakeLbl("Incremental Watermark Column:", 14, 64, 215));
             txtWatermarkCol = new TextBox { Text = "LastModifiedDate", Font = new Font("Consolas", 9.25F), BackColor = Color.FromArgb(15, 23, 42), ForeColor = Color.White, BorderStyle = BorderStyle.FixedSingle, Location = new Point(14, 84), Size = new Size(215, 24) };
-            pnlTop2.Controls.Add(txtWatermarkCol);
+            pnlStreamSettings.Controls.Add(txtWatermarkCol);
 
-            pnlTop2.Controls.Add(MakeLbl("Sync Mode:", 242, 64, 200));
+            pnlStreamSettings.Controls.Add(MakeLbl("Sync Mode:", 242, 64, 200));
             cmbSyncMode = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, BackColor = Color.FromArgb(15, 23, 42), ForeColor = Color.White, Location = new Point(242, 84), Size = new Size(245, 24) };
             cmbSyncMode.Items.AddRange(new object[] { "Incremental Append + Dedup", "Nightly Full Snapshot", "Rolling 30-Day Window", "Real-Time Delta (15m)" });
             cmbSyncMode.SelectedIndex = 0;
-            pnlTop2.Controls.Add(cmbSyncMode);
+            pnlStreamSettings.Controls.Add(cmbSyncMode);
 
-            pnlTop2.Controls.Add(MakeLbl("Expected Control Total (Optional):", 500, 64, 214));
+            pnlStreamSettings.Controls.Add(MakeLbl("Expected Control Total (Optional):", 500, 64, 214));
             txtControlTotal = new TextBox { Text = "Auto-Calculated on Sync", Font = new Font("Consolas", 9F), BackColor = Color.FromArgb(15, 23, 42), ForeColor = Color.FromArgb(52, 211, 153), BorderStyle = BorderStyle.FixedSingle, Location = new Point(500, 84), Size = new Size(214, 24) };
-            pnlTop2.Controls.Add(txtControlTotal);
-            this.Controls.Add(pnlTop2);
+            pnlStreamSettings.Controls.Add(txtControlTotal);
+            this.Controls.Add(pnlStreamSettings);
 
             // All four connector panels share this location and size, and exactly one is visible
             // at a time.
