@@ -432,8 +432,7 @@ namespace SyteTro.VantageBridge
             // DropDownList style and the SelectedIndex set at construction keep SelectedItem
             // non-null here. The key is the text before the first space, so "gl — Financial P&L /
             // General Ledger" becomes "gl".
-            string cubeKey = cmbCubeTarget.SelectedItem.ToString();
-            string streamId = cubeKey.Split(' ')[0];
+            string streamId = cmbCubeTarget.SelectedItem.ToString().Split(' ')[0];
             string sType = cmbSourceType.SelectedItem.ToString();
             string details = "", foq = "";
             // Every branch below sets rows, except a file read that fails.
